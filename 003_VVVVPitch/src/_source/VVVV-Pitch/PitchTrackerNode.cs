@@ -40,13 +40,13 @@ namespace VVVV.Nodes
         ISpread<string> FOutput_PNote;
 		#endregion fields & pins
 
-        private static PitchTracker.PitchRecord latest_pitch;
+        private static PitchTracker.PitchRecord latest_pitch = new PitchTracker.PitchRecord();
         
 		static PitchTrackerNode() {
             var t = new PitchTracker();
             t.RecordPitchRecords = false;
             t.SampleRate = sampleRate;
-            t.PitchDetected += delegate(object sender, PitchTracker.PitchRecord args) {
+            t.PitchDetected += delegate(PitchTracker sender, PitchTracker.PitchRecord args) {
                 latest_pitch = args;
             };
 
