@@ -15,11 +15,6 @@ public static class Host
 {
     public static void Main(string[] args)
     {
-        if (args.Length < 3)
-        {
-            Console.WriteLine("usage: <PitchTracker|VVVV-Pitch> <Value|VAudio> <frames> [input.wav|- ...]");
-            return;
-        }
         var node = CreateNode(args[0], args[1]);
         var files = args.Skip(3).ToArray();
         var spreadMax = 1;

@@ -29,8 +29,9 @@ namespace NAudio.Wave
         }
     }
 
-    public class WaveInEvent
+    public class WaveInEvent : IDisposable
     {
+        private volatile bool recording;
         public int DeviceNumber { get; set; }
         public WaveFormat WaveFormat { get; set; }
         public event EventHandler<WaveInEventArgs> DataAvailable;
@@ -38,6 +39,7 @@ namespace NAudio.Wave
         public void StartRecording()
         {
             var reader = WaveIn.Open();
+            recording = true;
             var buffer = new byte[WaveFormat.AverageBytesPerSecond / 10];
             new Thread(() =>
             {
@@ -45,10 +47,16 @@ namespace NAudio.Wave
                 while ((bytes = reader.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     Thread.Sleep(100);
+                    if (!recording) break;
                     DataAvailable?.Invoke(this, new WaveInEventArgs(buffer, bytes));
                 }
                 reader.Dispose();
             }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            recording = false;
         }
     }
 }

@@ -26,7 +26,6 @@ namespace Pitch
         private float[] window = new float[0];
         private double loudest;
 
-        // sampleCount 0 means the whole buffer
         public void ProcessBuffer(float[] inBuffer, int sampleCount)
         {
             var samples = inBuffer.Take(sampleCount == 0 ? inBuffer.Length : sampleCount);

@@ -38,7 +38,6 @@ namespace VVVV.PluginInterfaces.V2
         T this[int index] { get; set; }
     }
 
-    // The spread that the host gives each pin.
     public class Spread<T> : List<T>, ISpread<T>
     {
         public int SliceCount

@@ -26,7 +26,7 @@ public class NodeTests
     [InlineData("VVVV-Pitch")]
     public void MicrophoneNodeHearsTheWaveInFile(string plugin)
     {
-        Environment.SetEnvironmentVariable("WAVEIN_FILE", Tone(440));
+        Environment.SetEnvironmentVariable("WAVEIN_FILE", Tone(440, 2));
         var node = Host.CreateNode(plugin, "Value");
         for (int wait = 0; wait < 50 && Slices<double>(node, "pitch").FirstOrDefault() == 0; wait++)
         {
@@ -36,6 +36,17 @@ public class NodeTests
         Assert.Equal(new[] { 69, 69 }, Slices<int>(node, "midi-note"));
         Assert.Equal(new[] { "A", "A" }, Slices<string>(node, "note"));
         Assert.Equal(new[] { 4, 4 }, Slices<int>(node, "octave"));
+    }
+
+    [Fact]
+    public void DeletedMicrophoneNodeStopsRecording()
+    {
+        Environment.SetEnvironmentVariable("WAVEIN_FILE", Tone(440));
+        var node = Host.CreateNode("PitchTracker", "Value");
+        ((IDisposable)node).Dispose();
+        Thread.Sleep(500);
+        node.Evaluate(1);
+        Assert.Equal(0, Host.Pin<double>(node, "pitch")[0]);
     }
 
     [Fact]
@@ -53,13 +64,13 @@ public class NodeTests
         Assert.Equal(new[] { true, true, false, false }, Slices<bool>(node, "detected"));
     }
 
-    // one second of a sine tone, 16-bit mono at 44.1 kHz; 0 Hz is silence
-    private static string Tone(double hz)
+    // one second of a sine tone, 16-bit at 44.1 kHz, on each channel; 0 Hz is silence
+    private static string Tone(double hz, int channels = 1)
     {
         var path = Path.GetTempFileName();
-        using (var writer = new WaveFileWriter(path, new WaveFormat(44100, 16, 1)))
+        using (var writer = new WaveFileWriter(path, new WaveFormat(44100, 16, channels)))
         {
-            var samples = Enumerable.Range(0, 44100).Select(i => (float)(Math.Sin(2 * Math.PI * hz * i / 44100) / 2)).ToArray();
+            var samples = Enumerable.Range(0, 44100 * channels).Select(i => (float)(Math.Sin(2 * Math.PI * hz * (i / channels) / 44100) / 2)).ToArray();
             writer.WriteSamples(samples, 0, samples.Length);
         }
         return path;

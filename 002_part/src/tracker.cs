@@ -12,7 +12,7 @@ namespace VVVV.Nodes
                 Category = "Value",
                 Help = "",
                 Tags = "")]
-    public class PitchTrackerNode : IPluginEvaluate
+    public class PitchTrackerNode : IPluginEvaluate, IDisposable
     {
         [Output("pitch")]
         private ISpread<double> FOutput_Pitch;
@@ -35,6 +35,7 @@ namespace VVVV.Nodes
         private int device_number;
         private Pitch.PitchTracker.PitchRecord latest_pitch = new Pitch.PitchTracker.PitchRecord();
         private int sampleRate = 44100;
+        private WaveInEvent waveIn;
 
         public PitchTrackerNode()
         {
@@ -45,20 +46,25 @@ namespace VVVV.Nodes
                 latest_pitch = args;
             };
 
-            var waveIn = new WaveInEvent();
+            waveIn = new WaveInEvent();
             waveIn.DeviceNumber = device_number;
             waveIn.WaveFormat = new WaveFormat(sampleRate,
                                                WaveIn.GetCapabilities(device_number).Channels);
             waveIn.DataAvailable += (sender, args) =>
             {
-                var buffer = Enumerable.Range(0, args.BytesRecorded / 2) // because 2 bytes per sample
-                   .Select(j => j * 2)
+                var buffer = Enumerable.Range(0, args.BytesRecorded / waveIn.WaveFormat.BlockAlign) // 2 bytes per sample, first channel only
+                   .Select(j => j * waveIn.WaveFormat.BlockAlign)
                    .Select(j => BitConverter.ToInt16(args.Buffer, j))
                    .Select(sample => Convert.ToSingle(sample))
                    .ToArray();
                 pitch_tracker.ProcessBuffer(buffer, 0);
             };
             waveIn.StartRecording();
+        }
+
+        public void Dispose()
+        {
+            waveIn.Dispose();
         }
 
         //called when data for any output pin is requested

@@ -55,8 +55,8 @@ namespace VVVV.Nodes
 			mMicrophone.WaveFormat = new WaveFormat(sampleRate, NAudio.Wave.WaveIn.GetCapabilities(device_number).Channels);
 			mMicrophone.DataAvailable += delegate(object sender, WaveInEventArgs args) {
 				var frames =
-					Enumerable.Range(0, args.BytesRecorded / 2).Select(
-						i => i * 2).Select(i => BitConverter.ToInt16(args.Buffer, i)).Select(
+					Enumerable.Range(0, args.BytesRecorded / mMicrophone.WaveFormat.BlockAlign).Select(
+						i => i * mMicrophone.WaveFormat.BlockAlign).Select(i => BitConverter.ToInt16(args.Buffer, i)).Select(
 							sample => Convert.ToSingle(sample)).ToArray();
 				t.ProcessBuffer(frames, 0);
             };
