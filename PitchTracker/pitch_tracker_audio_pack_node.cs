@@ -39,7 +39,7 @@ namespace VVVV.Nodes
                     FOutput_Octave[i]  = PitchTracker.Utils.octave(any.MidiNote);
                     FOutput_PNote[i]  = PitchTracker.Utils.note(any.MidiNote);
                     FOutput_Detected[i] =
-                    PitchTracker.Utils.detected((double)any.Pitch);
+                    PitchTracker.Utils.detected(any.Pitch);
                     
                 }
             }
@@ -61,7 +61,7 @@ namespace pitch_tracker_audio_pack_node
         VVVV.Audio.SinkSignal<Pitch.PitchTracker.PitchRecord> {
         public Signal(VVVV.Audio.AudioSignal input){
             pitch_tracker =  new Pitch.PitchTracker(){ 
-                SampleRate = (double)input.WaveFormat.SampleRate,
+                SampleRate = input.WaveFormat.SampleRate,
                 RecordPitchRecords = false
             };
             
@@ -73,8 +73,7 @@ namespace pitch_tracker_audio_pack_node
             if(this.FInput != null)
             {
                 FSource.Read(buffer, offset, count);
-                var skipped = buffer.Skip(offset);
-                var slice =   skipped.Take(count).ToArray();
+                var slice = buffer.Skip(offset).Take(count).ToArray();
                 pitch_tracker.ProcessBuffer(slice, 0);
                 SetLatestValue(pitch_tracker.CurrentPitchRecord);
             }

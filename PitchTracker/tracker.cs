@@ -41,7 +41,7 @@ namespace VVVV.Nodes
         {
             var pitch_tracker = new Pitch.PitchTracker();
             pitch_tracker.RecordPitchRecords = false;
-            pitch_tracker.SampleRate = (double)sampleRate;
+            pitch_tracker.SampleRate = sampleRate;
             pitch_tracker.PitchDetected += (Pitch.PitchTracker sender, Pitch.PitchTracker.PitchRecord args) => {
                 latest_pitch = args;
             };
@@ -78,7 +78,7 @@ namespace VVVV.Nodes
             FOutput_Detected.SliceCount = SpreadMax;
             Enumerable.Range(0, SpreadMax).ToList().ForEach((i) =>
             {
-                FOutput_Pitch[i] = (double)latest_pitch.Pitch;
+                FOutput_Pitch[i] = latest_pitch.Pitch;
                 FOutput_Note[i] = latest_pitch.MidiNote;
                 FOutput_Cents[i] = latest_pitch.MidiCents;
                 FOutput_Octave[i] = PitchTracker.Utils.octave(FOutput_Note[i]);

@@ -74,7 +74,7 @@ namespace VVVV.Nodes
             FOutput_PNote.SliceCount = SpreadMax;
 
             Enumerable.Range(0, SpreadMax).ToList().ForEach(i => {
-                FOutput_Pitch[i] = (double)latest_pitch.Pitch;
+                FOutput_Pitch[i] = latest_pitch.Pitch;
                 FOutput_Note[i] = latest_pitch.MidiNote;
                 FOutput_Cents[i] = latest_pitch.MidiCents;
                 FOutput_Octave[i] = octave(FOutput_Note[i]);
