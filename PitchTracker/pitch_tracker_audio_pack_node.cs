@@ -30,16 +30,16 @@ namespace VVVV.Nodes
         {
             if (instance != null){
                 
-                Pitch.PitchTracker.PitchRecord any = null;
-                instance.GetLatestValue(ref any);
-                if(any != null){
-                    FOutput_Pitch[i] = any.Pitch; 
-                    FOutput_Note[i]   = any.MidiNote;
-                    FOutput_Cents[i]  = any.MidiCents;
-                    FOutput_Octave[i]  = PitchTracker.Utils.octave(any.MidiNote);
-                    FOutput_PNote[i]  = PitchTracker.Utils.note(any.MidiNote);
+                Pitch.PitchTracker.PitchRecord latest_pitch = null;
+                instance.GetLatestValue(ref latest_pitch);
+                if(latest_pitch != null){
+                    FOutput_Pitch[i] = latest_pitch.Pitch; 
+                    FOutput_Note[i]   = latest_pitch.MidiNote;
+                    FOutput_Cents[i]  = latest_pitch.MidiCents;
+                    FOutput_Octave[i]  = PitchTracker.Utils.octave(latest_pitch.MidiNote);
+                    FOutput_PNote[i]  = PitchTracker.Utils.note(latest_pitch.MidiNote);
                     FOutput_Detected[i] =
-                    PitchTracker.Utils.detected(any.Pitch);
+                    PitchTracker.Utils.detected(latest_pitch.Pitch);
                     
                 }
             }
