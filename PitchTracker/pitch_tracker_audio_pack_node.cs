@@ -57,7 +57,7 @@ namespace VVVV.Nodes
 }
 namespace pitch_tracker_audio_pack_node
 {      
-    public      partial class             Signal : 
+    public partial class Signal :
         VVVV.Audio.SinkSignal<Pitch.PitchTracker.PitchRecord> {
         public Signal(VVVV.Audio.AudioSignal input){
             pitch_tracker =  new Pitch.PitchTracker(){ 
